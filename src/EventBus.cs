@@ -57,11 +57,24 @@ namespace com.torvinex.eventbus
         public void AddOneShotListener<T>(Action<T> listener) where T : struct
         {
             Action<T> autoRemovingListener = null;
+            var running = false;
             // The lambda captures its own variable so it can unsubscribe itself; it must be
             // assigned before AddListener or it would remove null.
             autoRemovingListener = t =>
             {
-                listener(t);
+                // A fire of the same type from inside the callback must not reach it again.
+                if (running)
+                    return;
+
+                running = true;
+                try
+                {
+                    listener(t);
+                }
+                finally
+                {
+                    running = false;
+                }
                 // Runs after the callback, so if the callback throws the listener stays
                 // subscribed.
                 RemoveListener(autoRemovingListener);

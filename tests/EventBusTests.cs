@@ -38,6 +38,15 @@ namespace com.torvinex.eventbus.tests
             bus.Fire(new Ping { Value = 2 });
             Assert.Equal(new[] { 1 }, got);
 
+            bus.AddOneShotListener<Ping>(p =>
+            {
+                got.Add(p.Value);
+                if (p.Value == 3)
+                    bus.Fire(new Ping { Value = 4 });
+            });
+            bus.Fire(new Ping { Value = 3 });
+            Assert.Equal(new[] { 1, 3 }, got);
+
             var calls = 0;
             bus.AddOneShotListener<Pong>(p => { calls++; throw new InvalidOperationException(); });
             Assert.Throws<InvalidOperationException>(() => bus.Fire(new Pong()));
