@@ -12,13 +12,13 @@ namespace com.torvinex.eventbus
         /// </summary>
         public static void Setup<EventType>(GameObject gameObject, EventBus eventBus, Action<EventType> eventListener) where EventType : struct
         {
-            var newComponent = gameObject.GetComponent<EventBusAutoDetach>();
-            if (newComponent == null)
+            var autoDetach = gameObject.GetComponent<EventBusAutoDetach>();
+            if (autoDetach == null)
             {
-                newComponent = gameObject.AddComponent<EventBusAutoDetach>();
+                autoDetach = gameObject.AddComponent<EventBusAutoDetach>();
             }
 
-            newComponent.subscribers.Add(new SubscriberInfo()
+            autoDetach.subscribers.Add(new SubscriberInfo()
             {
                 bus = eventBus,
                 listener = eventListener,
