@@ -142,26 +142,26 @@ namespace com.torvinex.eventbus
         }
         private class TypedDispatcher<T> : ITypedDispatcher where T : struct
         {
-            internal event Action<T> dispatcher;
+            internal event Action<T> listeners;
 
             public void RemoveListener(Delegate del)
             {
-                dispatcher -= ((Action<T>) del);
+                listeners -= ((Action<T>) del);
             }
 
             public void AddListener(Delegate del)
             {
-                dispatcher += ((Action<T>) del);
+                listeners += ((Action<T>) del);
             }
 
             public bool IsEmpty()
             {
-                return dispatcher == null || (dispatcher.GetInvocationList().Length == 0);
+                return listeners == null || (listeners.GetInvocationList().Length == 0);
             }
 
             public void Fire(T event_)
             {
-                dispatcher(event_);
+                listeners(event_);
             }
         }
         private interface ITypedDispatcher
